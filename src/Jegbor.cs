@@ -209,7 +209,7 @@ namespace Jegbor
                     // A row must have exactly 5 fields. An empty field yields an empty BaseCell
                     // through SetCell.
                     if (cellC != 5)
-                        throw new ArgumentException("Hiba a fájlban: A(z) " + i +". sorban nem megfelelő a cellák száma.");
+                        throw new ArgumentException("Hiba a fájlban: A(z) " + (i + 1) +". sorban nem megfelelő a cellák száma.");
                     for (int j = 0; j <= 4; j++) {
                         // SetCell keeps each target's Decimals, so loading replaces contents but
                         // keeps the current decimal settings.
