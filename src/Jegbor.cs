@@ -91,9 +91,9 @@ namespace Jegbor
         public BaseCell GetCell(String id)
         {
             int col = 0, row = 0;
-            // ExtractCellPos matches upper-case letters only, so an id such as "a1" throws here
-            // even though IsCell accepts it.
-            ExtractCellPos(id, ref col, ref row);
+            // ExtractCellPos matches upper-case letters only, so the id is upper-cased first, as
+            // IsCell accepts "a1" too.
+            ExtractCellPos(id.ToUpper(), ref col, ref row);
             return cells[col, row];
         }
 
@@ -160,22 +160,26 @@ namespace Jegbor
             System.IO.StreamWriter sw = new System.IO.StreamWriter(fstr);
             string rowText;
 
-            // Row-major file layout: 8 lines of 5 raw cell texts joined by '|'. Load expects
-            // exactly this shape. A cell text containing '|' would break the column count on
-            // reload.
-            for (int i = 0; i <= 7; i++) {
-                rowText = "";
-                for (int j = 0; j <= 4; j++) {
-                    // Saves the raw text, meaning the formula with its leading '=' or the number.
-                    // Decimals are not written, so they are lost on reload except where SetCell
-                    // keeps an existing cell's setting.
-                    rowText += GetCell(j, i).GetText();
-                    if (j != 4) rowText += "|";
+            try {
+                // Row-major file layout: 8 lines of 5 raw cell texts joined by '|'. Load expects
+                // exactly this shape. A cell text containing '|' would break the column count on
+                // reload.
+                for (int i = 0; i <= 7; i++) {
+                    rowText = "";
+                    for (int j = 0; j <= 4; j++) {
+                        // Saves the raw text, meaning the formula with its leading '=' or the number.
+                        // Decimals are not written, so they are lost on reload except where SetCell
+                        // keeps an existing cell's setting.
+                        rowText += GetCell(j, i).GetText();
+                        if (j != 4) rowText += "|";
+                    }
+                    sw.WriteLine(rowText);
                 }
-                sw.WriteLine(rowText);
             }
-            sw.Close();
-            fstr.Close();
+            finally {
+                sw.Close();
+                fstr.Close();
+            }
         }
 
         /// <summary>
@@ -237,9 +241,9 @@ namespace Jegbor
             }
             else if (fx.IndexOf('(') == -1) // Ha nincs zárójel, az biztos, hogy szám
             {
-                // The conversion uses the current culture, so "1.5" can fail or parse differently
-                // where ',' is the decimal separator. SetCell's literal parse runs the same way.
-                return System.Convert.ToDouble(fx); // Ezért visszadjuk a beadott számot
+                // ',' is turned into '.' and read with the invariant culture, as in SetCell, so
+                // either separator works whatever the current culture.
+                return System.Convert.ToDouble(fx.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture); // Ezért visszadjuk a beadott számot
             }
             else // Ha függvény, akkor kezeljük
             {
@@ -418,10 +422,8 @@ namespace Jegbor
                 return fCurrentX;
             }
             set {
-                // When out of range, the exception is created but not thrown, so the assignment
-                // below still happens.
                 if (value < 0 || value >=5)
-                    new ArgumentOutOfRangeException("A mező kordináta érvénytelen");
+                    throw new ArgumentOutOfRangeException("A mező kordináta érvénytelen");
                 fCurrentX = value; 
             }
         }
@@ -431,7 +433,7 @@ namespace Jegbor
             }
             set {
                 if (value < 0 || value >= 8)
-                    new ArgumentOutOfRangeException("A mező kordináta érvénytelen");
+                    throw new ArgumentOutOfRangeException("A mező kordináta érvénytelen");
                 fCurrentY = value;
             }
         }
@@ -466,10 +468,10 @@ namespace Jegbor
             else
             {
                 double val = 0.0;
-                // ',' is turned into '.' so either separator can be typed. The parse still uses
-                // the current culture.
+                // ',' is turned into '.' so either separator can be typed, and the parse uses the
+                // invariant culture, where '.' is the decimal separator.
                 expr = expr.Replace(',', '.');
-                if (!Double.TryParse(expr,out val))
+                if (!Double.TryParse(expr, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val))
                         throw new ArgumentException("Hibás szám formátum");
                 tmp = new NumberCell(this, val);
                 tmp.Decimals = target.Decimals;
@@ -666,13 +668,15 @@ namespace Jegbor
                     str += ".";
                     for (int i = 1; i <= decimals; i++)
                         str += "0";
+                    return str;
                 }
             }
             else
             {
                 if (decimals == 0)
                 {
-                    str = str.Substring(0, decIndex);
+                    // Rounds half away from zero, as the digit rounding below does.
+                    str = Math.Round(x, MidpointRounding.AwayFromZero).ToString();
                     return str;
                 }
 
@@ -683,8 +687,8 @@ namespace Jegbor
                     for (int i = 1; i <= decimals - intDecDigits; i++)
                     {
                         str = str + "0";
-                       return str;
                     }
+                    return str;
                 }
 
                 else
@@ -697,10 +701,10 @@ namespace Jegbor
                     else if (decimals < intDecDigits)
                     {
 
-                        // Fixed size 9. Index 0 is a spare slot for a carry out of the top digit
+                        // Sized to the text. Index 0 is a spare slot for a carry out of the top digit
                         // and holds -1 until a carry writes to it.
-                        int[] decs = new int[9]; //The number's integer digits.
-                        int[] round = new int[9]; //The number's decimal digits, used to round/cut off the number.
+                        int[] decs = new int[str.Length]; //The number's integer digits.
+                        int[] round = new int[str.Length]; //The number's decimal digits, used to round/cut off the number.
 
                         int opIndex = decIndex + 1; //The index of the first decimal digit.
 
@@ -714,14 +718,14 @@ namespace Jegbor
                         if (negativ)
                             intCorrect = 1;
 
-                        for (int i = 0; i < decIndex; i++)
+                        for (int i = 0; i < decIndex - intCorrect; i++)
                         {
-                            decs[i + 1] = Convert.ToInt32(str[i + intCorrect]);
+                            decs[i + 1] = str[i + intCorrect] - 48;
                             arrIndex2++;
                         }
                         for (int i = opIndex; i < str.Length; i++)
                         {
-                            round[i - opIndex] = str[i];
+                            round[i - opIndex] = str[i] - 48;
                         }
 
                         if (!negativ)
@@ -753,7 +757,7 @@ namespace Jegbor
                                     {
                                         if (overflow == false)
                                             break;
-                                        decs[i]++;
+                                        decs[i] = Math.Max(decs[i], 0) + 1; // a carry into the spare -1 gives 1
                                         if (decs[i] == 10)
                                         {
                                             overflow = true;
@@ -838,7 +842,7 @@ namespace Jegbor
                                     {
                                         if (overflow == false)
                                             break;
-                                        decs[i]++;
+                                        decs[i] = Math.Max(decs[i], 0) + 1; // a carry into the spare -1 gives 1
                                         if (decs[i] == 10)
                                         {
                                             overflow = true;

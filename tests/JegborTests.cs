@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using Xunit;
@@ -34,6 +35,21 @@ namespace Jegbor.Tests
             Jegbor sheet = Type("5", "G B1", "2,5");
             Assert.Equal("5", Shown(sheet, "A1"));
             Assert.Equal("2.5", Shown(sheet, "B1"));
+
+            // Where ',' is the decimal separator, both signs still work, in formulas too.
+            CultureInfo old = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("hu-HU");
+            try
+            {
+                Jegbor hu = Type("2,5", "G B1", "1.5", "G C1", "=OSSZEG(1.5;2,5)");
+                Assert.Equal(2.5, hu.GetCell("A1").Evaluate(EvalType.Default));
+                Assert.Equal(1.5, hu.GetCell("B1").Evaluate(EvalType.Default));
+                Assert.Equal(4, hu.GetCell("C1").Evaluate(EvalType.Default));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = old;
+            }
         }
 
         [Fact]
@@ -79,6 +95,8 @@ namespace Jegbor.Tests
             Jegbor sheet = Type("G C3", "7");
             Assert.Equal("7", Shown(sheet, "C3"));
             Assert.Equal("", Shown(sheet, "A1"));
+            Assert.Throws<ArgumentOutOfRangeException>(() => sheet.CurrentX = 7);
+            Assert.Throws<ArgumentOutOfRangeException>(() => sheet.CurrentY = 9);
         }
 
         [Fact]
@@ -86,6 +104,14 @@ namespace Jegbor.Tests
         {
             Assert.Equal("0.333", Shown(Type("=HANYADOS(1;3)", "F 3"), "A1"));
             Assert.Equal("0", Shown(Type("=HANYADOS(1;3)", "F 0"), "A1"));
+
+            Assert.Equal("1.23", Jegbor.FormatDouble(1.2345, 2));
+            Assert.Equal("1.500", Jegbor.FormatDouble(1.5, 3));
+            Assert.Equal("2", Jegbor.FormatDouble(1.7, 0));
+            Assert.Equal("7.00", Jegbor.FormatDouble(7, 2));
+            Assert.Equal("10.00", Jegbor.FormatDouble(9.996, 2));
+            Assert.Equal("-1.25", Jegbor.FormatDouble(-1.254, 2));
+            Assert.Equal("0.33", Jegbor.FormatDouble(1.0 / 3, 2));
         }
 
         [Fact]
