@@ -100,11 +100,11 @@ namespace Jegbor {
         public static void Plot(Jegbor array) {
             Console.Clear();
             Console.SetCursorPosition(0, 0);
-            string hfelso, harfek;
+            string hfelso, hfejlec;
             hfelso = "+----+-----------+-----------+-----------+-----------+-----------+";
-            harfek = "|    |     A     |     B     |     C     |     D     |     E     |";
+            hfejlec = "|    |     A     |     B     |     C     |     D     |     E     |";
             Console.WriteLine(hfelso);
-            Console.WriteLine(harfek);
+            Console.WriteLine(hfejlec);
             Console.WriteLine(hfelso);
             // Writes the row labels and separators. The cell boxes are then drawn over them at
             // absolute positions.

@@ -680,11 +680,11 @@ namespace Jegbor
                     return str;
                 }
 
-                int intDecDigits = str.Length - (decIndex + 1);
-                if (intDecDigits < decimals)
+                int fracDigitCount = str.Length - (decIndex + 1);
+                if (fracDigitCount < decimals)
                 {
                     //When there are less digits in the number than needed fill it with 0's
-                    for (int i = 1; i <= decimals - intDecDigits; i++)
+                    for (int i = 1; i <= decimals - fracDigitCount; i++)
                     {
                         str = str + "0";
                     }
@@ -693,24 +693,24 @@ namespace Jegbor
 
                 else
                 {
-                    if (decimals == intDecDigits)
+                    if (decimals == fracDigitCount)
                     {
                         //return if the number is the right format
                         return str;
                     }
-                    else if (decimals < intDecDigits)
+                    else if (decimals < fracDigitCount)
                     {
 
                         // Sized to the text. Index 0 is a spare slot for a carry out of the top digit
                         // and holds -1 until a carry writes to it.
-                        int[] decs = new int[str.Length]; //The number's integer digits.
-                        int[] round = new int[str.Length]; //The number's decimal digits, used to round/cut off the number.
+                        int[] intDigits = new int[str.Length]; //The number's integer digits.
+                        int[] fracDigits = new int[str.Length]; //The number's decimal digits, used to round/cut off the number.
 
-                        int opIndex = decIndex + 1; //The index of the first decimal digit.
+                        int fracStart = decIndex + 1; //The index of the first decimal digit.
 
-                        int arrIndex2 = 0; // Non-decimal digits
+                        int intDigitCount = 0; // Non-decimal digits
                         // -1 marks "no leading carry digit", and the join loops below skip it.
-                        decs[0] = -1;
+                        intDigits[0] = -1;
 
                         int intCorrect = 0;
                         // For negative numbers, reading starts one character later so the '-' is
@@ -720,18 +720,18 @@ namespace Jegbor
 
                         for (int i = 0; i < decIndex - intCorrect; i++)
                         {
-                            decs[i + 1] = str[i + intCorrect] - 48;
-                            arrIndex2++;
+                            intDigits[i + 1] = str[i + intCorrect] - 48;
+                            intDigitCount++;
                         }
-                        for (int i = opIndex; i < str.Length; i++)
+                        for (int i = fracStart; i < str.Length; i++)
                         {
-                            round[i - opIndex] = str[i] - 48;
+                            fracDigits[i - fracStart] = str[i] - 48;
                         }
 
                         if (!negativ)
                         {
                             //Round / Cut off
-                            if (round[decimals] < 5)
+                            if (fracDigits[decimals] < 5)
                             {
                                 str = str.Substring(0, decIndex + decimals + 1);
                             }
@@ -742,26 +742,26 @@ namespace Jegbor
                                 {
                                     if (overflow == false)
                                         break;
-                                    round[i]++;
-                                    if (round[i] == 10)
+                                    fracDigits[i]++;
+                                    if (fracDigits[i] == 10)
                                     {
                                         overflow = true;
-                                        round[i] = 0;
+                                        fracDigits[i] = 0;
                                     }
                                     else
                                         overflow = false;
                                 }
                                 if (overflow)
                                 {
-                                    for (int i = arrIndex2; i >= 0; i--)
+                                    for (int i = intDigitCount; i >= 0; i--)
                                     {
                                         if (overflow == false)
                                             break;
-                                        decs[i] = Math.Max(decs[i], 0) + 1; // a carry into the spare -1 gives 1
-                                        if (decs[i] == 10)
+                                        intDigits[i] = Math.Max(intDigits[i], 0) + 1; // a carry into the spare -1 gives 1
+                                        if (intDigits[i] == 10)
                                         {
                                             overflow = true;
-                                            decs[i] = 0;
+                                            intDigits[i] = 0;
                                         }
                                         else
                                             overflow = false;
@@ -769,20 +769,20 @@ namespace Jegbor
                                 }
                             }
 
-                            //Put the decs array together and return it.
+                            //Put the intDigits array together and return it.
                             str = "";
 
-                            for (int i = 0; i <= arrIndex2; i++)
+                            for (int i = 0; i <= intDigitCount; i++)
                             {
-                                if (decs[i] != -1)
-                                    str += decs[i].ToString();
+                                if (intDigits[i] != -1)
+                                    str += intDigits[i].ToString();
                             }
 
                             str += ".";
 
                             for (int i = 0; i < decimals; i++)
                             {
-                                str = str + round[i];
+                                str = str + fracDigits[i];
                             }
 
                             return str;
@@ -791,14 +791,14 @@ namespace Jegbor
                         else
                         {
                             //Negative
-                            if (round[decimals] < 5)
+                            if (fracDigits[decimals] < 5)
                             {
                                 str = str.Substring(0, decIndex + decimals + 1);
                             }
 
                             bool notnull = false;
 
-                            for (int i = 1; i <= arrIndex2; i++)
+                            for (int i = 1; i <= intDigitCount; i++)
                             {
                                 if (str[i] != '0')
                                     notnull = true;
@@ -820,33 +820,33 @@ namespace Jegbor
                                 }
                             }
 
-                            if (round[decimals] >= 5)
+                            if (fracDigits[decimals] >= 5)
                             {
                                 bool overflow = true;
                                 for (int i = (decimals - 1); i >= 0; i--)
                                 {
                                     if (overflow == false)
                                         break;
-                                    round[i]++;
-                                    if (round[i] == 10)
+                                    fracDigits[i]++;
+                                    if (fracDigits[i] == 10)
                                     {
                                         overflow = true;
-                                        round[i] = 0;
+                                        fracDigits[i] = 0;
                                     }
                                     else
                                         overflow = false;
                                 }
                                 if (overflow)
                                 {
-                                    for (int i = arrIndex2; i >= 0; i--)
+                                    for (int i = intDigitCount; i >= 0; i--)
                                     {
                                         if (overflow == false)
                                             break;
-                                        decs[i] = Math.Max(decs[i], 0) + 1; // a carry into the spare -1 gives 1
-                                        if (decs[i] == 10)
+                                        intDigits[i] = Math.Max(intDigits[i], 0) + 1; // a carry into the spare -1 gives 1
+                                        if (intDigits[i] == 10)
                                         {
                                             overflow = true;
-                                            decs[i] = 0;
+                                            intDigits[i] = 0;
                                         }
                                         else
                                             overflow = false;
@@ -855,17 +855,17 @@ namespace Jegbor
                             }
 
                             str = "-";
-                            for (int i = 0; i <= arrIndex2; i++)
+                            for (int i = 0; i <= intDigitCount; i++)
                             {
-                                if (decs[i] != -1)
-                                    str += decs[i].ToString();
+                                if (intDigits[i] != -1)
+                                    str += intDigits[i].ToString();
                             }
 
                             str += ".";
 
                             for (int i = 0; i < decimals; i++)
                             {
-                                str = str + round[i];
+                                str = str + fracDigits[i];
                             }
 
                             return str;
