@@ -29,15 +29,11 @@ namespace Jegbor {
             // The content area is 11 characters. Longer text is cut to 11 and drawn in red so the
             // truncation can be seen.
             if (cont.Length <= 11) {
-                string temp;
-                temp = "|"+cont.PadRight(11,' ')+"|";
-                Console.Write(temp);
+                Console.Write("|"+cont.PadRight(11,' ')+"|");
             }
             else {
                 Console.ForegroundColor = ConsoleColor.Red;
-                string temp;
-                temp = "|" + cont.Substring(0, 11) + "|";
-                Console.Write(temp);
+                Console.Write("|" + cont.Substring(0, 11) + "|");
                 Console.ForegroundColor = ConsoleColor.Gray;
             }
 

@@ -209,10 +209,9 @@ namespace Jegbor
                     // follows throws.
                     string line = sr.ReadLine();
                     string[] cellsStr = line.Split('|');
-                    int cellC = cellsStr.Length;
                     // A row must have exactly 5 fields. An empty field yields an empty BaseCell
                     // through SetCell.
-                    if (cellC != 5)
+                    if (cellsStr.Length != 5)
                         throw new ArgumentException("Hiba a fájlban: A(z) " + (i + 1) +". sorban nem megfelelő a cellák száma.");
                     for (int j = 0; j <= 4; j++) {
                         // SetCell keeps each target's Decimals, so loading replaces contents but
@@ -297,22 +296,21 @@ namespace Jegbor
                 }
 
                 if (sepType == 1) { // Hagyományos függvény
-                    double val1, val2, ret;
+                    double val1, val2;
 
                     // Both operands are evaluated recursively, so nested calls and cell references
                     // may appear on either side.
                     val1 = ParseFunction(str1, et);
                     val2 = ParseFunction(str2, et);
                     switch (et) {
-                        case EvalType.Addition: ret = val1 + val2; return ret;
-                        case EvalType.Multiplication: ret = val1 * val2; return ret;
+                        case EvalType.Addition: return val1 + val2;
+                        case EvalType.Multiplication: return val1 * val2;
                         case EvalType.Division:
                             // Catches exact zero only. A divisor that is merely tiny still
                             // divides.
                             if (val2 == 0)
                                 throw new ArgumentException("Hiba: Nullával való osztás.");
-                            ret = val1 / val2;
-                            return ret;
+                            return val1 / val2;
                     }
                 }
                 else if (sepType == 2) { // Ha intervallum
@@ -603,12 +601,9 @@ namespace Jegbor
         /// <returns>Szám string-ként</returns>
         public static string DoubleToString(double d)
         {
-            String ret = "";
             // The default ToString follows the current culture, so ',' is swapped back to '.' to
             // match the form that SetCell accepts.
-            ret = d.ToString();
-
-            return ret.Replace(',', '.');
+            return d.ToString().Replace(',', '.');
         }
 
         /// <summary>
@@ -676,8 +671,7 @@ namespace Jegbor
                 if (decimals == 0)
                 {
                     // Rounds half away from zero, as the digit rounding below does.
-                    str = Math.Round(x, MidpointRounding.AwayFromZero).ToString();
-                    return str;
+                    return Math.Round(x, MidpointRounding.AwayFromZero).ToString();
                 }
 
                 int fracDigitCount = str.Length - (decIndex + 1);
@@ -997,7 +991,7 @@ namespace Jegbor
         /// Visszaadja a cella tartalmának szöveges reprezentációját
         /// </summary>
         /// <returns>A visszatérési érték a cella</returns>
-        public override string GetText() { return ((double)value).ToString(); }
+        public override string GetText() { return value.ToString(); }
         /// <summary>
         /// Visszaadja a formázott érétket az értékhez
         /// </summary>
